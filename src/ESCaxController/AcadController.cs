@@ -144,8 +144,8 @@ namespace ESCaxController
             // threw.
             int step = 0;
 
-            string progId = VersionHelper.GetProgIDFromInstalledVer(DocType, caxVersion);
-            string addInProgId = VersionHelper.GetAddInProgIDFromInstalledVer(DocType, caxVersion);
+            string progId = VersionHelper.GetProgId(DocType, caxVersion);
+            string addInProgId = VersionHelper.GetAddInProgId(DocType, caxVersion);
 
             FileLogger.WriteLog(String.Format("caxVersion={0}, progId={1}, addInProgId={2}", caxVersion, progId, addInProgId), logPath, true, "");
 
@@ -236,7 +236,7 @@ namespace ESCaxController
                     FileLogger.WriteLog("after GetInterfaceObjec", logPath, true, "");
 
                 step = 5;
-                string strDD = VersionHelper.GetESDD(DocType);
+                string strDD = VersionHelper.LoadDefinitionXml(DocType);
                 FileLogger.WriteLog("after GetDD", logPath, true, "");
 
                 step = 6;

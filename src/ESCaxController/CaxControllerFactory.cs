@@ -85,7 +85,7 @@ namespace ESCaxController
 
             ICaxController the_ctrl = null;
 
-            string matchedVersion = VersionHelper.GetMatchedInstalledVersion(docType, caxVersion);
+            string matchedVersion = VersionHelper.ResolveDefaultVersion(docType, caxVersion);
             if (string.IsNullOrEmpty(matchedVersion))
             {
                 // This throws if docType has no entry in m_cax_name.
@@ -93,7 +93,7 @@ namespace ESCaxController
                 return null;
             }
 
-            string esCaxVer = VersionHelper.GetSupportedESCaxVersion(docType, matchedVersion);
+            string esCaxVer = VersionHelper.GetEsTypeName(docType, matchedVersion);
             if (string.IsNullOrEmpty(esCaxVer))
             {
                 SetError(-1, "还不支持此版本 " + matchedVersion);
@@ -155,14 +155,14 @@ namespace ESCaxController
 
         public static string GetCurVer(int docType)
         {
-            string ver = VersionHelper.GetMatchedInstalledVersion(docType, "");
+            string ver = VersionHelper.ResolveDefaultVersion(docType, "");
 
             return ver;
         }
 
         public static string GetVers()
         {
-            return VersionHelper.GetInstalledVersions();
+            return VersionHelper.BuildCaxXml();
         }
         
         /// <summary>

@@ -8,6 +8,12 @@ namespace ESCaxController
     /// </summary>
     public interface ICaxController
     {
+        int ErrNumber { get; set; }
+        string ErrDesc { get; set; }
+        string HandleOfCaxApp { get; set; }
+        int DocType { get; set; }
+        string EsCaxVersion { get; set; }
+
         bool CreateMenu(string menuDef);
         bool ConnectApplication(bool getExistsCaxApp, string caxVersion, string appName, CCaxEventSrcClass caxEventSrc, string workDir);
         bool OpenFile(string filePath);

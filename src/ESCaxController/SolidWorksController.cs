@@ -92,8 +92,8 @@ namespace ESCaxController
         /// </summary>
         public bool ConnectApplication(bool getExistsCaxApp, string caxVersion, string appName, CCaxEventSrcClass caxEventSrc, string workDir)
         {
-            string progID = VersionHelper.GetCaxProgID(DocType, caxVersion);
-            string addInProgID = VersionHelper.GetAddInProgID(DocType, EsCaxVersion);
+            string progID = VersionHelper.GetProgId(DocType, caxVersion);
+            string addInProgID = VersionHelper.GetAddInProgId(DocType, EsCaxVersion);
             FileLogger.WriteFile(string.Format("caxVersion={0}, progId={1}, addInProgId={2}", caxVersion, progID, addInProgID), "ces_cax_log.txt", true);
 
             // Returns null when the ProgID is not registered; CreateInstance then throws and the
@@ -185,7 +185,7 @@ namespace ESCaxController
                 FileLogger.WriteFile("after GetAddInObject", "ces_cax_log.txt", true);
 
                 // set dd
-                string dd = VersionHelper.GetDD(DocType);
+                string dd = VersionHelper.LoadDefinitionXml(DocType);
                 FileLogger.WriteFile("after GetDD", "ces_cax_log.txt", true);
 
                 object[] paramsForSetDD = new object[] { dd };
