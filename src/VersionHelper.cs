@@ -141,8 +141,9 @@ internal static class VersionHelper
     internal static string GetEsTypeName(int appType, string ver)
     {
         if (appType == 3) { return "ES_SLDWORKS"; }
-        // An AutoCAD or Pro/ENGINEER version that is not a key throws KeyNotFoundException.
-        return m_AcadAppProgId[ver];
+        // An AutoCAD or Pro/ENGINEER version that is not a key has no ES type and gives "".
+        string esTypeName;
+        return m_AcadAppProgId.TryGetValue(ver, out esTypeName) ? esTypeName : "";
     }
 
     //如果指定的版本已安装则返回该版本, 否则返回最后的版本

@@ -38,6 +38,17 @@ namespace ESCaxController
         private static Dictionary<int, string> m_cax_name;
         private static Dictionary<string, ICaxController> m_hControllers;
 
+        static CaxControllerFactory()
+        {
+            m_cax_name = new Dictionary<int, string> { { 1, "AutoCAD" }, { 2, "Pro/Engineer" }, { 3, "SolidWorks" } };
+            m_hControllers = new Dictionary<string, ICaxController>();
+            m_caxEventSrc = new CCaxEventSrcClass();
+            m_caxEventSrc.ClickMenu += callClickMenu;
+            m_caxEventSrc.AppQuit += callOnCaxEventSrcAppQuit;
+            m_caxEventSrc.FileNew += callOnCaxEventSrcFileNew;
+            m_caxEventSrc.FileOpen += callOnCaxEventSrcFileOpen;
+        }
+
         /// <summary>
         /// Returns the first controller with matching type and version whose connection is still
         /// valid. A dead match is released and removed, and the search then stops with null rather

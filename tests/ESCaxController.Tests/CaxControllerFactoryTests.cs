@@ -1,5 +1,8 @@
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Xml.Linq;
+using CesCaxEventSrc_x64;
 using ESCaxController;
 using Xunit;
 
@@ -30,5 +33,65 @@ public class CaxControllerFactoryTests
             Assert.Equal(lastListed, VersionHelper.ResolveDefaultVersion(1, "AutoCAD 2004"));
             Assert.Equal("", CaxControllerFactory.GetCurVer(3));
         }
+    }
+
+    [Fact]
+    public void CreateController_RefusesWhatItCannotConnect()
+    {
+        using (new InstalledCad().Add(@"SOFTWARE\PTC\Pro/ENGINEER", "Creo 2.0"))
+        {
+            Assert.Null(CaxControllerFactory.CreateController(false, 3, "", "", ""));
+            Assert.Equal(-1, CaxControllerFactory.ErrNumber);
+            Assert.Equal("未从注册表中找到已安装的 SolidWorks", CaxControllerFactory.ErrDesc);
+
+            Assert.Null(CaxControllerFactory.CreateController(false, 2, "", "", ""));
+            Assert.Equal(-1, CaxControllerFactory.ErrNumber);
+            Assert.Equal("还不支持此版本 Creo 2.0", CaxControllerFactory.ErrDesc);
+        }
+        using (new InstalledCad().Add(@"SOFTWARE\PTC\Pro/ENGINEER", "Wildfire 4.0"))
+        {
+            Assert.Null(CaxControllerFactory.CreateController(false, 2, "Wildfire 4.0", "", ""));
+            Assert.Equal(-1, CaxControllerFactory.ErrNumber);
+            Assert.Equal("还不支持此cad类型 2", CaxControllerFactory.ErrDesc);
+        }
+    }
+
+    [Fact]
+    public void CadEvents_ReachTheCallerWithTheirArguments()
+    {
+        List<string> seen = new List<string>();
+        CaxControllerFactory.ClickMenuManipulationHandler clickMenu = (h, f, m) => seen.Add("ClickMenu " + h + " " + f + " " + m);
+        CaxControllerFactory.AppQuitManipulationHandler appQuit = h => seen.Add("AppQuit " + h);
+        CaxControllerFactory.FileNewManipulationHandler fileNew = h => seen.Add("FileNew " + h);
+        CaxControllerFactory.FileOpenManipulationHandler fileOpen = (h, f) => seen.Add("FileOpen " + h + " " + f);
+        CaxControllerFactory.ClickMenu += clickMenu;
+        CaxControllerFactory.AppQuit += appQuit;
+        CaxControllerFactory.FileNew += fileNew;
+        CaxControllerFactory.FileOpen += fileOpen;
+        try
+        {
+            // Only the plug-in is handed the event source, so the test takes it from the field.
+            CCaxEventSrcClass eventSrc = (CCaxEventSrcClass)typeof(CaxControllerFactory).GetField("m_caxEventSrc", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            eventSrc.FireClickMenu("11", "a.dwg", "menu1");
+            eventSrc.FireAppQuit("12");
+            eventSrc.FireFileNew("13");
+            eventSrc.FireFileOpen("14", "b.dwg");
+            Assert.Equal(new[] { "ClickMenu 11 a.dwg menu1", "AppQuit 12", "FileNew 13", "FileOpen 14 b.dwg" }, seen);
+        }
+        finally
+        {
+            CaxControllerFactory.ClickMenu -= clickMenu;
+            CaxControllerFactory.AppQuit -= appQuit;
+            CaxControllerFactory.FileNew -= fileNew;
+            CaxControllerFactory.FileOpen -= fileOpen;
+        }
+    }
+
+    [Fact]
+    public void Visitors_UnknownHandlesAndNoConnectionsAreHarmless()
+    {
+        Assert.Null(CaxControllerFactory.GetVisitor("404"));
+        CaxControllerFactory.RemoveVisitor("404");
+        CaxControllerFactory.DisconnectAll();
     }
 }
