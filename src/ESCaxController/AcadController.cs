@@ -313,7 +313,7 @@ namespace ESCaxController
         {
             bool result = true;
 
-            m_obj.GetType().InvokeMember("SaveFile", System.Reflection.BindingFlags.InvokeMethod, null, m_obj,
+            result = (bool)m_obj.GetType().InvokeMember("SaveFile", System.Reflection.BindingFlags.InvokeMethod, null, m_obj,
                 new object[] { filePath });
 
             if (!result)
@@ -329,7 +329,7 @@ namespace ESCaxController
         {
             bool result = true;
 
-            m_obj.GetType().InvokeMember("CloseFile", System.Reflection.BindingFlags.InvokeMethod, null, m_obj,
+            result = (bool)m_obj.GetType().InvokeMember("CloseFile", System.Reflection.BindingFlags.InvokeMethod, null, m_obj,
                 new object[] { filePath });
 
             if (!result)

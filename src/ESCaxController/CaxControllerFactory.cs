@@ -51,9 +51,8 @@ namespace ESCaxController
 
         /// <summary>
         /// Returns the first controller with matching type and version whose connection is still
-        /// valid. A dead match is released and removed, and the search then stops with null rather
-        /// than going on to other matches. Removing inside foreach is safe only because of the
-        /// break right after it.
+        /// valid. A dead match is released and removed, and the search goes on to other matches.
+        /// The loop runs over a copy of the values, so removing inside it is safe.
         /// </summary>
         private static ICaxController GetVisitorByVersion(int docType, string caxVersion)
         {
@@ -64,7 +63,7 @@ namespace ESCaxController
                 return the_ctrl;
             }
 
-            foreach (ICaxController ctrl in m_hControllers.Values)
+            foreach (ICaxController ctrl in new List<ICaxController>(m_hControllers.Values))
             {
                 if (ctrl.DocType == docType && ctrl.EsCaxVersion == caxVersion)
                 {
@@ -72,7 +71,6 @@ namespace ESCaxController
                     {
                         ctrl.Release();
                         m_hControllers.Remove(ctrl.HandleOfCaxApp);
-                        break;
                     }
                     else
                     {
@@ -230,28 +228,28 @@ namespace ESCaxController
 
         #region 事件调用
         /// <summary>
-        /// These throw NullReferenceException if no handler is subscribed to the event.
+        /// An event with no handler subscribed is dropped.
         /// </summary>
         private static void callClickMenu(string handleOfCaxApp, string filePathName, string menuClicked)
         {
-            ClickMenu(handleOfCaxApp, filePathName, menuClicked);
+            ClickMenu?.Invoke(handleOfCaxApp, filePathName, menuClicked);
         }
 
         private static void callOnCaxEventSrcAppQuit(string handleOfCaxApp)
         {
             FileLogger.WriteLog("OnCaxEventSrcAppQuit", logPath, true, "");
-            AppQuit(handleOfCaxApp);
+            AppQuit?.Invoke(handleOfCaxApp);
         }
 
         private static void callOnCaxEventSrcFileNew(string handleOfCaxApp)
         {
-            FileNew(handleOfCaxApp);
+            FileNew?.Invoke(handleOfCaxApp);
         }
 
         private static void callOnCaxEventSrcFileOpen(string handleOfCaxApp, string filePathName)
         {
             FileLogger.WriteLog("OnCaxEventSrcFileOpen", logPath, true, "");
-            FileOpen(handleOfCaxApp, filePathName);
+            FileOpen?.Invoke(handleOfCaxApp, filePathName);
         }
         #endregion
 

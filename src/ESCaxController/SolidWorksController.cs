@@ -217,10 +217,11 @@ namespace ESCaxController
                 ErrNumber = -1;
                 ErrDesc = "error on start solidworks: " + ex.Message;
 
-                // Releases the app reference on failure but leaves m_solidworks set, so a later
-                // Release call finds the field non-null.
+                // Releases the app reference on failure and clears the field, so a later
+                // ConnectApplication starts or attaches to the app anew.
                 if (m_solidworks != null)
                     Marshal.FinalReleaseComObject(m_solidworks);
+                m_solidworks = null;
 
                 return false;
             }

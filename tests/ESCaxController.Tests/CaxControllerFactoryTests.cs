@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -56,9 +57,64 @@ public class CaxControllerFactoryTests
         }
     }
 
+    /// <summary>
+    /// A connection to a CAD window that is alive or not.
+    /// </summary>
+    private class Connection : ICaxController
+    {
+        public bool Alive, Released;
+        public int ErrNumber { get; set; }
+        public string ErrDesc { get; set; }
+        public string HandleOfCaxApp { get; set; }
+        public int DocType { get; set; }
+        public string EsCaxVersion { get; set; }
+        public bool CreateMenu(string menuDef) { throw new NotImplementedException(); }
+        public bool ConnectApplication(bool getExistsCaxApp, string caxVersion, string appName, CCaxEventSrcClass caxEventSrc, string workDir) { throw new NotImplementedException(); }
+        public bool OpenFile(string filePath) { throw new NotImplementedException(); }
+        public bool RefreshTable(string tableNames, string dbFileName) { throw new NotImplementedException(); }
+        public bool UpdateTable(string tableNames, string dbFileName) { throw new NotImplementedException(); }
+        public bool SaveFile(string filePath) { throw new NotImplementedException(); }
+        public bool CloseFile(string filePath) { throw new NotImplementedException(); }
+        public void Disconnect() { }
+        public void Release() { Released = true; }
+        public string GetDependencies(string filePath) { throw new NotImplementedException(); }
+        public bool ConnIsValid() { return Alive; }
+    }
+
+    [Fact]
+    public void CreateController_PassesADeadConnectionForALiveOneOfTheSameVersion()
+    {
+        Connection dead = new Connection { HandleOfCaxApp = "21", DocType = 1, EsCaxVersion = "ES_AutoCAD_24" };
+        Connection live = new Connection { Alive = true, HandleOfCaxApp = "22", DocType = 1, EsCaxVersion = "ES_AutoCAD_24" };
+        Dictionary<string, ICaxController> controllers = (Dictionary<string, ICaxController>)typeof(CaxControllerFactory).GetField("m_hControllers", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        controllers.Add(dead.HandleOfCaxApp, dead);
+        controllers.Add(live.HandleOfCaxApp, live);
+        using (new InstalledCad().Add(@"SOFTWARE\Autodesk\AutoCAD", "R24.0"))
+        {
+            try
+            {
+                Assert.Same(live, CaxControllerFactory.CreateController(true, 1, "AutoCAD 2021", "", ""));
+                Assert.True(dead.Released);
+                Assert.Null(CaxControllerFactory.GetVisitor(dead.HandleOfCaxApp));
+            }
+            finally
+            {
+                CaxControllerFactory.DisconnectAll();
+            }
+        }
+    }
+
     [Fact]
     public void CadEvents_ReachTheCallerWithTheirArguments()
     {
+        // Only the plug-in is handed the event source, so the test takes it from the field.
+        CCaxEventSrcClass eventSrc = (CCaxEventSrcClass)typeof(CaxControllerFactory).GetField("m_caxEventSrc", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        // A caller that handles none of the events does not make the plug-in's calls fail.
+        eventSrc.FireClickMenu("10", "a.dwg", "menu1");
+        eventSrc.FireAppQuit("10");
+        eventSrc.FireFileNew("10");
+        eventSrc.FireFileOpen("10", "a.dwg");
+
         List<string> seen = new List<string>();
         CaxControllerFactory.ClickMenuManipulationHandler clickMenu = (h, f, m) => seen.Add("ClickMenu " + h + " " + f + " " + m);
         CaxControllerFactory.AppQuitManipulationHandler appQuit = h => seen.Add("AppQuit " + h);
@@ -70,8 +126,6 @@ public class CaxControllerFactoryTests
         CaxControllerFactory.FileOpen += fileOpen;
         try
         {
-            // Only the plug-in is handed the event source, so the test takes it from the field.
-            CCaxEventSrcClass eventSrc = (CCaxEventSrcClass)typeof(CaxControllerFactory).GetField("m_caxEventSrc", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             eventSrc.FireClickMenu("11", "a.dwg", "menu1");
             eventSrc.FireAppQuit("12");
             eventSrc.FireFileNew("13");
