@@ -22,9 +22,14 @@ using System.Diagnostics;
      static char[] _CharList;
 
      /// <summary>
+     /// 所有随机方法共用的随机数生成器，紧接着的调用不会因相同的时钟种子而得到相同的结果
+     /// </summary>
+     static Random _random = new Random();
+
+     /// <summary>
      /// 用于检查文件名中非法字符的正则表达式
      /// </summary>
-     static System.Text.RegularExpressions.Regex _regEx = new System.Text.RegularExpressions.Regex(@"[\/\*\?<>\|'""]+");
+     static System.Text.RegularExpressions.Regex _regEx = new System.Text.RegularExpressions.Regex(@"[\\/:\*\?<>\|'""]+");
 
      /// <summary>
      /// Fills the 62-entry character table in this order: a–z, A–Z, then 0–9.
@@ -62,9 +67,7 @@ using System.Diagnostics;
      public static string RandomString(int len = 10)
      {
          string str1 = "";
-         // A new Random seeded from the clock is made on each call. Calls made close together can
-         // therefore return the same string.
-         Random ran = new Random();
+         Random ran = _random;
          int index = 0;
          int ranMax = _CharList.Length;
          for (int i = 0; i < len; i++)
@@ -83,7 +86,7 @@ using System.Diagnostics;
      {
          char[] numbers ={ '0', '1', '2', '3', '4', '5', '6', '7', '8', '9' };
          string str1 = "";
-         Random ran = new Random();
+         Random ran = _random;
          int index = 0;
          int ranMax = numbers.Length;
          for (int i = 0; i < len; i++)
@@ -101,9 +104,8 @@ using System.Diagnostics;
      public static string RandomNo()
      {
          string t1 = Timestamp1();
-         // Next() can return a number with fewer than four digits, and then Substring throws. The
-         // four digits are the leading ones of the number, not a value from 0 to 9999.
-         t1 += new Random().Next().ToString().Substring(0,4);
+         // Four random digits from 1000 to 9999 follow the timestamp.
+         t1 += _random.Next(1000, 10000).ToString();
          return t1;
      }
 
@@ -199,7 +201,7 @@ using System.Diagnostics;
              rndStr = rndStr.PadRight(11, '0');
          }
          // Next(0, 9999) never returns 9999, so the padded suffix ranges from "0000" to "9998".
-         int randomness = new Random().Next(0, 9999);
+         int randomness = _random.Next(0, 9999);
          rndStr = rndStr + " " + randomness.ToString().PadLeft(4, '0');
          return rndStr;
      }
@@ -304,10 +306,10 @@ using System.Diagnostics;
      /// <returns></returns>
      public static string GetTimeStamp()
      {
-         // The epoch is converted to local time so that subtracting the local DateTime.Now gives
+         // Both sides are UTC, so a daylight saving or zone change since 1970 does not shift the
          // seconds since the Unix epoch.
-         DateTime st1 = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
-         long S = (long)(System.DateTime.Now - st1).TotalSeconds;
+         DateTime st1 = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+         long S = (long)(System.DateTime.UtcNow - st1).TotalSeconds;
          return Convert.ToInt64(S).ToString();
      }
 
@@ -477,9 +479,8 @@ using System.Diagnostics;
          {
              if (s1.IndexOf(spliChar + setArray[i] + spliChar, StringComparison.OrdinalIgnoreCase) != -1)
              {
-                 // The result always uses "," no matter what spliChar is, and duplicates from set1
-                 // are kept only once.
-                 f_appItemToList(setArray[i], ref s2);
+                 // The result is joined with spliChar, and duplicates from set1 are kept only once.
+                 f_appItemToList(setArray[i], ref s2, spliChar.ToString());
              }
          }
          return s2;
@@ -496,9 +497,8 @@ using System.Diagnostics;
              return;
          foreach (string s in minusSet.Split(splitChar))
          {
-             // Removal always uses "," as the list separator, whatever splitChar was used to split
-             // minusSet.
-             f_removeItemFromList(s,ref fromSet); 
+             // fromSet is separated by the same splitChar as minusSet.
+             f_removeItemFromList(s,ref fromSet, splitChar.ToString()); 
          }
      }
      /// <summary>
@@ -593,8 +593,8 @@ using System.Diagnostics;
      /// <returns></returns>
      public static bool IsValidName(string name)
      {
-         // Only / * ? < > | and the two quote characters are rejected. Backslash and colon pass,
-         // so a full path may also count as valid.
+         // \ / : * ? < > | and the two quote characters are rejected, so a full path does not
+         // count as valid.
          return !_regEx.IsMatch(name);
      }
      /// <summary>
@@ -682,10 +682,10 @@ using System.Diagnostics;
      {
          try
          {
-             // Only digits with an optional trailing "%" are accepted. "45%" gives 0.45, while
-             // "4.5%" or "-5" make Parse fail and return 1.
-             const string patern = @"^(?<num>[\d]{1,})(%?)$";
-             decimal d =decimal.Parse(Regex.Match(perc, patern).Groups["num"].Value);
+             // A signed number with an optional decimal point and trailing "%" is accepted. "45%"
+             // gives 0.45 and "-4.5%" gives -0.045; anything else makes Parse fail and return 1.
+             const string patern = @"^(?<num>[+-]?[\d]{1,}(\.[\d]{1,})?)(%?)$";
+             decimal d =decimal.Parse(Regex.Match(perc, patern).Groups["num"].Value, System.Globalization.CultureInfo.InvariantCulture);
              return d / 100;
          }
          catch
@@ -1036,7 +1036,7 @@ using System.Diagnostics;
      /// <returns></returns>
      public static bool IsMail(string mail)
      {
-         Regex r = new Regex(@"([a-zA-Z0-9_\.\-])+\@(([a-zA-Z0-9\-])+\.)+([a-zA-Z0-9]{2,5})+");
+         Regex r = new Regex(@"^([a-zA-Z0-9_\.\-])+\@(([a-zA-Z0-9\-])+\.)+([a-zA-Z0-9]{2,})$");
          return r.IsMatch(mail);
      }
      /// <summary>
@@ -1052,7 +1052,7 @@ using System.Diagnostics;
          char[] numbers = { '0', '1', '2', '3', '4', '5', '6', '7', '8', '9' };
          charList.AddRange(numbers);
          string str1 = "";
-         Random ran = new Random();
+         Random ran = _random;
          int index = 0;
          int ranMax = charList.Count;
          for (int i = 0; i < len; i++)
@@ -1095,7 +1095,7 @@ using System.Diagnostics;
      public static string PureFileName(string fileName)
      {
          if (string.IsNullOrEmpty(fileName)) return "";
-         return Regex.Replace(fileName, @"[\\/\*\?<>\|'""\n\r]+", "");
+         return Regex.Replace(fileName, @"[\\/:\*\?<>\|'""\n\r]+", "");
      }
      /// <summary>
      /// 文件转base64
@@ -1141,7 +1141,8 @@ using System.Diagnostics;
          }
          // Invalid base64 throws FormatException before any directory or file is touched.
          byte[] bytes = Convert.FromBase64String(base64);
-         if (!Directory.Exists(Path.GetDirectoryName(savePath)))
+         // A bare file name has no folder to create and is written to the current folder.
+         if (!string.IsNullOrEmpty(Path.GetDirectoryName(savePath)) && !Directory.Exists(Path.GetDirectoryName(savePath)))
              Directory.CreateDirectory(Path.GetDirectoryName(savePath));
          // The file is deleted first, so OpenOrCreate always starts from an empty file and no old
          // bytes remain past the new length.
@@ -1221,8 +1222,10 @@ using System.Diagnostics;
              p.StartInfo.RedirectStandardError = true;
              p.StartInfo.CreateNoWindow = hide;
              p.Start();
+             // stderr is drained in the background, so a command that writes much to it cannot
+             // block on a full pipe while stdout is read.
+             p.BeginErrorReadLine();
              // "&exit" makes cmd.exe quit after the command, so ReadToEnd can reach end of stream.
-             // Only stdout is read; stderr is redirected but left unread.
              p.StandardInput.WriteLine(cmd + "&exit");
              p.StandardInput.AutoFlush = true;
              result = p.StandardOutput.ReadToEnd();

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using System.Xml;
 using Xunit;
 
@@ -56,8 +58,8 @@ public class PubfuncTests
         string merged = "2,5";
         Pubfunc.f_mergeSet("1,2,3,4", ref merged);
         Assert.Equal("2,5,1,3,4", merged);
-        Assert.Equal("a,c", Pubfunc.f_setMixed("a;b;c;a", "c;A", ';'));
-        string from = "a,b,c";
+        Assert.Equal("a;c", Pubfunc.f_setMixed("a;b;c;a", "c;A", ';'));
+        string from = "a;b;c";
         Pubfunc.f_setMinus(ref from, "b;c", ';');
         Assert.Equal("a", from);
 
@@ -109,9 +111,11 @@ public class PubfuncTests
         Assert.True(Pubfunc.IsMail("a.b@c.com"));
         Assert.False(Pubfunc.IsMail("a.b.com"));
         Assert.False(Pubfunc.IsValidName("a*b"));
-        Assert.True(Pubfunc.IsValidName(@"c:\a\b"));
+        Assert.True(Pubfunc.IsValidName("a b.dwg"));
+        Assert.False(Pubfunc.IsValidName(@"c:\a\b"));
         Assert.Equal(0.45m, Pubfunc.PercentageToDecimal("45%"));
-        Assert.Equal(1m, Pubfunc.PercentageToDecimal("4.5%"));
+        Assert.Equal(-0.045m, Pubfunc.PercentageToDecimal("-4.5%"));
+        Assert.Equal(1m, Pubfunc.PercentageToDecimal("4.5.%"));
         Assert.Equal("it''s \"x\"", Pubfunc.Instead("it's \"x\"  ", 1));
         Assert.Equal("it's \"\"x\"\"", Pubfunc.Instead("it's \"x\"", 2));
         Assert.Equal("it''s \"\"x\"\"", Pubfunc.Instead("it's \"x\"", 0));
@@ -159,9 +163,44 @@ public class PubfuncTests
         Assert.Equal("AQL/", Pubfunc.File2Base64(target));
         File.WriteAllBytes(target, new byte[0]);
         Assert.Equal("", Pubfunc.File2Base64(target));
+        string cwd = Environment.CurrentDirectory;
+        Environment.CurrentDirectory = dir;
+        try
+        {
+            Assert.True(Pubfunc.Base642File("AQL/", "bare.bin"));
+            Assert.Equal(new byte[] { 1, 2, 255 }, File.ReadAllBytes(Path.Combine(dir, "bare.bin")));
+        }
+        finally
+        {
+            Environment.CurrentDirectory = cwd;
+        }
         Directory.Delete(dir, true);
         Assert.Equal("", Pubfunc.File2Base64(target));
         Assert.False(Pubfunc.Base642File("", target));
+    }
+
+    [Fact]
+    public async Task RunCmd_ReadsTheOutputOfACommandThatWritesMuchToStandardError()
+    {
+        // A cmd.exe first on PATH that runs the line runCmd writes to it, as the Windows one does.
+        string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+        Directory.CreateDirectory(dir);
+        File.WriteAllText(Path.Combine(dir, "cmd.exe"), "#!/bin/sh\nread -r line\nsh -c \"${line%&exit}\"\n");
+        Process.Start("chmod", "+x " + Path.Combine(dir, "cmd.exe")).WaitForExit();
+        string path = Environment.GetEnvironmentVariable("PATH");
+        Environment.SetEnvironmentVariable("PATH", dir + Path.PathSeparator + path);
+        try
+        {
+            string result = "";
+            Task run = Task.Run(() => Pubfunc.runCmd("head -c 200000 /dev/zero >&2; echo done", ref result));
+            Assert.Same(run, await Task.WhenAny(run, Task.Delay(TimeSpan.FromSeconds(30))));
+            Assert.Equal("done", result.Trim());
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("PATH", path);
+            Directory.Delete(dir, true);
+        }
     }
 
     [Fact]
