@@ -27,7 +27,10 @@ internal class RegistryHelper
     {
         RegistryKey msgKey = key.OpenSubKey(subKey, false);
         if (msgKey == null) { return false; }
-        outputValue = msgKey.GetValue(keyLevel, "").ToString();
+        using (msgKey)
+        {
+            outputValue = msgKey.GetValue(keyLevel, "").ToString();
+        }
         return true;
     }
 
@@ -82,6 +85,9 @@ internal class RegistryHelper
         // A missing path returns null, and GetInstalledSubKeys turns that into an empty array.
         if (iKey == null) {return null;  }
         
-        return iKey.GetSubKeyNames();
+        using (iKey)
+        {
+            return iKey.GetSubKeyNames();
+        }
     }
 }

@@ -39,11 +39,38 @@ internal class WtsSession
         WTSSessionInfo
     }
 
+    /// <summary>
+    /// The order must match the native WTS_CONFIG_CLASS values, which WTSQueryUserConfig takes.
+    /// </summary>
+    public enum WtsConfigClass
+    {
+        WTSUserConfigInitialProgram,
+        WTSUserConfigWorkingDirectory,
+        WTSUserConfigfInheritInitialProgram,
+        WTSUserConfigfAllowLogonTerminalServer,
+        WTSUserConfigTimeoutSettingsConnections,
+        WTSUserConfigTimeoutSettingsDisconnections,
+        WTSUserConfigTimeoutSettingsIdle,
+        WTSUserConfigfDeviceClientDrives,
+        WTSUserConfigfDeviceClientPrinters,
+        WTSUserConfigfDeviceClientDefaultPrinter,
+        WTSUserConfigBrokenTimeoutSettings,
+        WTSUserConfigReconnectSettings,
+        WTSUserConfigModemCallbackSettings,
+        WTSUserConfigModemCallbackPhoneNumber,
+        WTSUserConfigShadowingSettings,
+        WTSUserConfigTerminalServerProfilePath,
+        WTSUserConfigTerminalServerHomeDir,
+        WTSUserConfigTerminalServerHomeDirDrive,
+        WTSUserConfigfTerminalServerRemoteHomeDir,
+        WTSUserConfigUser
+    }
+
     [DllImport("Wtsapi32.dll")]
     static extern bool WTSQuerySessionInformation(IntPtr hServer, int sessionId, WtsInfoClass wtsInfoClass, out IntPtr ppBuffer, out int pBytesReturned);
 
     [DllImport("Wtsapi32.dll")]
-    static extern bool WTSQueryUserConfig(string pServerName, string pUserName, WtsInfoClass wtsInfoClass, out IntPtr ppBuffer, out int pBytesReturned);
+    static extern bool WTSQueryUserConfig(string pServerName, string pUserName, WtsConfigClass wtsConfigClass, out IntPtr ppBuffer, out int pBytesReturned);
 
     [DllImport("Wtsapi32.dll")]
     static extern bool WTSFreeMemory(IntPtr pMemory);
@@ -52,18 +79,18 @@ internal class WtsSession
 
     /// <summary>
     /// Falls back to "SYSTEM" when the query fails or returns only a terminator, as for a session
-    /// with no logged-on user. The buffer is freed only on success.
+    /// with no logged-on user. The buffer is freed whenever the query succeeds.
     /// </summary>
     public static string GetSessionUserName(int sessionId)
     {
         IntPtr buffer;
         int strLen;
         string username = "SYSTEM";
-        if (WTSQuerySessionInformation(IntPtr.Zero, sessionId, WtsInfoClass.WTSUserName, out buffer, out strLen) && strLen > 1)
+        if (WTSQuerySessionInformation(IntPtr.Zero, sessionId, WtsInfoClass.WTSUserName, out buffer, out strLen))
         {
             // Decoded as ANSI, matching the non-suffixed import, which binds to the ANSI entry
             // point by default.
-            username = Marshal.PtrToStringAnsi(buffer);
+            if (strLen > 1) username = Marshal.PtrToStringAnsi(buffer);
             WTSFreeMemory(buffer);
         }
         return username;
@@ -71,16 +98,16 @@ internal class WtsSession
 
     /// <summary>
     /// Returns 0 when the query fails or the buffer holds one byte or less; otherwise it returns
-    /// the first 32-bit value of the buffer.
+    /// the first 32-bit value of the buffer for the given configClass.
     /// </summary>
-    public static int GetUserConfigInt(string serverName, string username)
+    public static int GetUserConfigInt(string serverName, string username, WtsConfigClass configClass)
     {
         IntPtr buffer;
         int strLen;
         int sessionId = 0;
-        if (WTSQueryUserConfig(serverName, username, WtsInfoClass.WTSSessionInfo, out buffer, out strLen) && strLen > 1)
+        if (WTSQueryUserConfig(serverName, username, configClass, out buffer, out strLen))
         {
-            sessionId = Marshal.ReadInt32(buffer);
+            if (strLen > 1) sessionId = Marshal.ReadInt32(buffer);
             WTSFreeMemory(buffer);
         }
         return sessionId;
