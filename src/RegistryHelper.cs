@@ -23,13 +23,13 @@ internal class RegistryHelper
         return res;
     }
 
-    private static bool GetRegistryItemValue(RegistryKey key, string subKey, string keyLevel, ref string outputValue)
+    private static bool GetRegistryItemValue(RegistryKey key, string subKey, string valueName, ref string outputValue)
     {
         RegistryKey msgKey = key.OpenSubKey(subKey, false);
         if (msgKey == null) { return false; }
         using (msgKey)
         {
-            outputValue = msgKey.GetValue(keyLevel, "").ToString();
+            outputValue = msgKey.GetValue(valueName, "").ToString();
         }
         return true;
     }

@@ -14,7 +14,7 @@ internal static class VersionHelper
     /// m_AcadVer or a Pro/ENGINEER subkey name. SolidWorks uses the fixed key "ES_SLDWORKS" because
     /// GetEsTypeName never looks it up by version.
     /// </summary>
-    private static Dictionary<string, string> m_AcadAppProgId = new Dictionary<string, string>
+    private static Dictionary<string, string> m_EsTypeNames = new Dictionary<string, string>
     {
         {"AutoCAD 2004","ES_AutoCAD_16"},
         {"AutoCAD 2005","ES_AutoCAD_16"},
@@ -44,7 +44,7 @@ internal static class VersionHelper
         {"ES_SLDWORKS","ES_SLDWORKS"}
     };
 
-    private static Dictionary<string, string> m_AcadAddinProgId = new Dictionary<string, string>
+    private static Dictionary<string, string> m_AddInProgIds = new Dictionary<string, string>
     {
         // 注意字典定义的上下顺序要与CAD官方发布的cadver.h顺序保持一致。
         {"AutoCAD 2004","CEAcadServer16.CESupportR16"},
@@ -130,7 +130,7 @@ internal static class VersionHelper
     /// The entry at AppType-1 is the app name for types 1 to 3, so this order must match the
     /// numbering in m_regkey. The names also serve as the value names under CaxVer.
     /// </summary>
-    private static string main = "AutoCAD,Pro/Engineer,SolidWorks";
+    private static string appNames = "AutoCAD,Pro/Engineer,SolidWorks";
     private static Dictionary<int, string> m_regkey = new Dictionary<int, string>
     {
         { 1, @"SOFTWARE\Autodesk\AutoCAD" },
@@ -143,7 +143,7 @@ internal static class VersionHelper
         if (appType == 3) { return "ES_SLDWORKS"; }
         // An AutoCAD or Pro/ENGINEER version that is not a key has no ES type and gives "".
         string esTypeName;
-        return m_AcadAppProgId.TryGetValue(ver, out esTypeName) ? esTypeName : "";
+        return m_EsTypeNames.TryGetValue(ver, out esTypeName) ? esTypeName : "";
     }
 
     //如果指定的版本已安装则返回该版本, 否则返回最后的版本
@@ -168,7 +168,7 @@ internal static class VersionHelper
     //返回注册表CaxVer下的默认版本信息
     private static string getCaxVerDefault(int AppType)
     {
-        string[] split = main.Split(',');
+        string[] split = appNames.Split(',');
         // Returns "" when the CaxVer key or the value is absent.
         return RegistryHelper.GetRegistryValue(Registry.CurrentUser, @"SOFTWARE\cynoren\cadserver\CaxVer", split[AppType - 1]);
     }
@@ -186,7 +186,7 @@ internal static class VersionHelper
         // returned, without the root being added to the document.
         XmlDocument doc = new XmlDocument();
         XmlElement rootCaxVer = doc.CreateElement("cax");
-        string[] split = main.Split(',');
+        string[] split = appNames.Split(',');
         // 依次读取各种CAX类型的已安装版本号信息
         XmlElement appCaxVer;
         for (int i = 1; i <= 3; i++)
@@ -317,16 +317,16 @@ internal static class VersionHelper
     internal static string GetAddInProgId(int AppType, string AppVer)
     {
         // The lookup uses the version name alone.
-        if (!m_AcadAddinProgId.ContainsKey(AppVer))
+        if (!m_AddInProgIds.ContainsKey(AppVer))
         {
             throw new Exception("获取 AddIn ProgId 失败，不支持 " + AppVer);
         }
-        return m_AcadAddinProgId[AppVer];
+        return m_AddInProgIds[AppVer];
     }
     /*
      获取界面消息字符串
     */
-    internal static string LoadDefinitionXml(int msgID)
+    internal static string LoadDefinitionXml(int docType)
     {
         // When the culture fails the check, "en-us" falls back to "en" and anything else, such as
         // "zh-cn" or "ja-jp", falls back to "zh-hans".
@@ -336,8 +336,8 @@ internal static class VersionHelper
             lang = lang.StartsWith("en") ? "en" : "zh-hans";
         }
         string path = Pubfunc.AssemblyDirectory;
-        // For example, msgID 5 with lang "en" gives <assembly dir>\en\dd_5.xml.
-        string fullPath = String.Format(@"{0}\{1}\dd_{2}.xml", path, lang, msgID.ToString());
+        // For example, docType 1 with lang "en" gives <assembly dir>\en\dd_1.xml.
+        string fullPath = String.Format(@"{0}\{1}\dd_{2}.xml", path, lang, docType.ToString());
         if (!File.Exists(fullPath)) { throw new Exception(fullPath + " not exists."); }
         string res = File.ReadAllText(fullPath);
         // Only this exact lower-case declaration is rewritten in the returned text.

@@ -104,12 +104,12 @@ internal class WtsSession
     {
         IntPtr buffer;
         int strLen;
-        int sessionId = 0;
+        int configValue = 0;
         if (WTSQueryUserConfig(serverName, username, configClass, out buffer, out strLen))
         {
-            if (strLen > 1) sessionId = Marshal.ReadInt32(buffer);
+            if (strLen > 1) configValue = Marshal.ReadInt32(buffer);
             WTSFreeMemory(buffer);
         }
-        return sessionId;
+        return configValue;
     }
 }
