@@ -67,12 +67,11 @@ using System.Diagnostics;
      public static string RandomString(int len = 10)
      {
          string str1 = "";
-         Random ran = _random;
          int index = 0;
          int ranMax = _CharList.Length;
          for (int i = 0; i < len; i++)
          {
-             index = ran.Next(ranMax);
+             index = _random.Next(ranMax);
              str1 = str1 + _CharList[index];
          }
          return str1;
@@ -86,12 +85,11 @@ using System.Diagnostics;
      {
          char[] numbers ={ '0', '1', '2', '3', '4', '5', '6', '7', '8', '9' };
          string str1 = "";
-         Random ran = _random;
          int index = 0;
          int ranMax = numbers.Length;
          for (int i = 0; i < len; i++)
          {
-             index = ran.Next(ranMax);
+             index = _random.Next(ranMax);
              str1 = str1 + numbers[index];
          }
          return str1;
@@ -310,7 +308,7 @@ using System.Diagnostics;
          // seconds since the Unix epoch.
          DateTime st1 = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
          long S = (long)(System.DateTime.UtcNow - st1).TotalSeconds;
-         return Convert.ToInt64(S).ToString();
+         return S.ToString();
      }
 
      /// <summary>
@@ -515,7 +513,7 @@ using System.Diagnostics;
              return "";
          XmlDocument xmlDoc = new XmlDocument();
          xmlDoc.LoadXml(xml);
-         XmlElement doc = xmlDoc.DocumentElement; ;
+         XmlElement doc = xmlDoc.DocumentElement;
          return getNodeAttr(doc, attrName, dftValue);
      }
      /// <summary>
@@ -951,7 +949,7 @@ using System.Diagnostics;
      {
          if (string.IsNullOrEmpty(itemList)) return false;
          string tempList = splitChar + itemList + splitChar;
-         return tempList.IndexOf(splitChar + itemName + splitChar, StringComparison.OrdinalIgnoreCase) >= 0 ? true : false;
+         return tempList.IndexOf(splitChar + itemName + splitChar, StringComparison.OrdinalIgnoreCase) >= 0;
      }
      #region 版本号比较
      ///<summary>
@@ -1052,12 +1050,11 @@ using System.Diagnostics;
          char[] numbers = { '0', '1', '2', '3', '4', '5', '6', '7', '8', '9' };
          charList.AddRange(numbers);
          string str1 = "";
-         Random ran = _random;
          int index = 0;
          int ranMax = charList.Count;
          for (int i = 0; i < len; i++)
          {
-             index = ran.Next(ranMax);
+             index = _random.Next(ranMax);
              str1 = str1 + charList[index];
          }
          return str1;

@@ -79,7 +79,7 @@ namespace ESCaxController
         /// </summary>
         int IMessageFilter.RetryRejectedCall(IntPtr hTaskCallee, int dwTickCount, int dwRejectType)
         {
-            return (int)1000;
+            return 1000;
         }
 
         /// <summary>
@@ -88,7 +88,7 @@ namespace ESCaxController
         /// </summary>
         int IMessageFilter.MessagePending(IntPtr hTaskCallee, int dwTickCount, int dwPendingType)
         {
-            return (int)1;
+            return 1;
         }
         #endregion
         /// <summary>
@@ -127,9 +127,7 @@ namespace ESCaxController
 
         public bool CreateMenu(string menuDef)
         {
-            String methodName = "CreateMenu";
-            Type t = m_obj.GetType();
-            t.InvokeMember(methodName, System.Reflection.BindingFlags.InvokeMethod, null, m_obj, new object[] { menuDef });
+            m_obj.GetType().InvokeMember("CreateMenu", System.Reflection.BindingFlags.InvokeMethod, null, m_obj, new object[] { menuDef });
             return true;
         }
 
@@ -210,7 +208,7 @@ namespace ESCaxController
                 step = 2;
                 pd = properties.Find("WindowState", true);
                 // 3 is passed as the application's WindowState value.
-                pd.SetValue(m_ctrl, (int)3);
+                pd.SetValue(m_ctrl, 3);
                 FileLogger.WriteLog("after Set WindowState", logPath, true, "");
 
                 step = 3;
@@ -311,9 +309,7 @@ namespace ESCaxController
 
         public bool SaveFile(string filePath)
         {
-            bool result = true;
-
-            result = (bool)m_obj.GetType().InvokeMember("SaveFile", System.Reflection.BindingFlags.InvokeMethod, null, m_obj,
+            bool result = (bool)m_obj.GetType().InvokeMember("SaveFile", System.Reflection.BindingFlags.InvokeMethod, null, m_obj,
                 new object[] { filePath });
 
             if (!result)
@@ -327,9 +323,7 @@ namespace ESCaxController
 
         public bool CloseFile(string filePath)
         {
-            bool result = true;
-
-            result = (bool)m_obj.GetType().InvokeMember("CloseFile", System.Reflection.BindingFlags.InvokeMethod, null, m_obj,
+            bool result = (bool)m_obj.GetType().InvokeMember("CloseFile", System.Reflection.BindingFlags.InvokeMethod, null, m_obj,
                 new object[] { filePath });
 
             if (!result)

@@ -164,9 +164,7 @@ namespace ESCaxController
 
         public static string GetCurVer(int docType)
         {
-            string ver = VersionHelper.ResolveDefaultVersion(docType, "");
-
-            return ver;
+            return VersionHelper.ResolveDefaultVersion(docType, "");
         }
 
         public static string GetVers()

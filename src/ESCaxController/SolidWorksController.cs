@@ -347,8 +347,7 @@ namespace ESCaxController
                 FileLogger.WriteFile("SolidWorksController::ConnIsValid(), ret=" + ret, "ces_cax_log.txt", true);
                 if (ret == 0)
                 {
-                    object ret2 = m_solidworks.GetType().InvokeMember("Visible", System.Reflection.BindingFlags.GetProperty, null, m_solidworks, null);
-                    bool visible = (bool)ret2;
+                    bool visible = (bool)m_solidworks.GetType().InvokeMember("Visible", System.Reflection.BindingFlags.GetProperty, null, m_solidworks, null);
                     FileLogger.WriteFile("SolidWorksController::ConnIsValid(), visible=" + visible, "ces_cax_log.txt", true);
                     if (!visible)
                     {
